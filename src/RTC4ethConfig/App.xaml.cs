@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace RTC4ethConfig
+{
+    public partial class App : Application
+    {
+    }
+}
