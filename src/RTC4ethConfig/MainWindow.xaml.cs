@@ -58,24 +58,24 @@ namespace RTC4ethConfig
             System.Text.StringBuilder sbNicNm = new System.Text.StringBuilder(16);
 
             cmboxNicIps.Items.Clear();
-            ushort UsableIps = 0;
+            ushort iUsableNic = 0;
             for (UInt16 iNic = 0; iNic < NicCount; iNic++)
             {
                 RTC4ethWrap.get_nic_ip(iNic, out uiIP, out uiNm);
                 RTC4ethWrap.convert_ip_to_string(uiIP, sbNicIp);
                 RTC4ethWrap.convert_ip_to_string(uiNm, sbNicNm);
-                // UsableIps ends up as the index of the last adapter with both address and mask
+                // iUsableNic ends up as the index of the last adapter with both address and mask
                 // non-zero. It stays 0 if there is none.
                 if ((uiIP != 0) && (uiNm != 0))
                 {
-                    UsableIps = iNic;
+                    iUsableNic = iNic;
                 }
                 cmboxNicIps.Items.Add(sbNicIp + " / " + sbNicNm);
             }
             // The selection is set before "custom subnet" is appended, so that entry is always the
             // last item. SearchRtc and the selection handlers treat index Count - 1 as the custom
             // subnet.
-            cmboxNicIps.SelectedIndex = UsableIps;
+            cmboxNicIps.SelectedIndex = iUsableNic;
             cmboxNicIps.Items.Add("custom subnet");
             tboxCustomSubnet.IsEnabled = false;
             // Prefills the custom field in the same "ip / mask" form that SearchRtc splits on '/'.
