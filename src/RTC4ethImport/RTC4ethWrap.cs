@@ -72,6 +72,6 @@ namespace RTC4ethImport
         [DllImport("RTC4ethDLL.dll")]
         public static extern UInt16 get_nic_ip_count(out UInt16 count);
         [DllImport("RTC4ethDLL.dll")]
-        public static extern UInt16 get_nic_ip(UInt16 count, out UInt32 ip, out UInt32 nm);
+        public static extern UInt16 get_nic_ip(UInt16 index, out UInt32 ip, out UInt32 nm);
     }
 }

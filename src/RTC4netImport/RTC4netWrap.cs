@@ -59,7 +59,7 @@ namespace RTC4netImport
       public static extern UInt16 net_get_nic_ip_count(out UInt16 count);
 
       [DllImport("RTC4netDll.dll")]
-      public static extern UInt16 net_get_nic_ip(UInt16 count, out UInt32 ip, out UInt32 nm);
+      public static extern UInt16 net_get_nic_ip(UInt16 index, out UInt32 ip, out UInt32 nm);
 
       /// <summary>
       /// The native code writes into the caller's buffer, so set sbMac.Capacity before the call.
